@@ -188,11 +188,12 @@ namespace GarsaNor.ViewModels
         public string SecurityWarningTitle { get => _securityWarningTitle; set => SetProperty(ref _securityWarningTitle, value); }
         
         private Action? _pendingAction;
+        private int _securityWarningId = 0;
 
         /// <summary>
         /// Opens the warning with a three-second countdown, ticking once a second down to 0.
         /// Confirm does nothing until it reaches 0. Opening another warning before this one ends
-        /// leaves the earlier loop running, and both loops decrement the same counter.
+        /// stops the earlier loop, so only the newest one counts down.
         /// </summary>
         private async void ShowSecurityWarning(string resourceKey, Action onConfirm)
         {
@@ -201,10 +202,12 @@ namespace GarsaNor.ViewModels
             _pendingAction = onConfirm;
             SecurityCountdown = 3;
             IsSecurityWarningVisible = true;
+            int warningId = ++_securityWarningId;
             
             while (SecurityCountdown > 0)
             {
                 await Task.Delay(1000);
+                if (warningId != _securityWarningId) return;
                 SecurityCountdown--;
             }
         }

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using GarsaNor.ViewModels;
 
 namespace GarsaNor.Views
 {
@@ -8,6 +9,7 @@ namespace GarsaNor.Views
         public HomeView()
         {
             InitializeComponent();
+            DataContext = new HomeViewModel();
         }
 
         /// <summary>

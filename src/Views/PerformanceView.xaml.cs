@@ -81,7 +81,7 @@ namespace GarsaNor.Views
             {
                 // The backup offer appears only while no performance backup is recorded in the
                 // config.
-                if (!Services.ConfigManager.CurrentConfig.HasPerformanceBackup)
+                if (!Services.ConfigManager.Settings.HasPerformanceBackup)
                 {
                     var result = CustomMessageBox.Show(
                         Window.GetWindow(this), 

@@ -37,7 +37,7 @@ namespace GarsaNor.Views
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             ComboLang.ItemsSource = ConfigManager.AvailableLanguages;
-            var savedLang = ConfigManager.CurrentConfig.Language;
+            var savedLang = ConfigManager.Settings.Language;
             // A saved language missing from the list falls back to en-US; if that is absent too,
             // nothing is selected.
             var selectedItem = ConfigManager.AvailableLanguages.FirstOrDefault(x => x.Code == savedLang);

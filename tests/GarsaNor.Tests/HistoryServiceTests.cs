@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using GarsaNor.Services;
+using Xunit;
+
+namespace GarsaNor.Tests
+{
+    public class HistoryServiceTests
+    {
+        private readonly HistoryService _history = new HistoryService();
+
+        public HistoryServiceTests()
+        {
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GarsaNor", "history.json"));
+        }
+
+        [Fact]
+        public async Task SavedEntries_ComeBackNewestFirstWithTheirBytes()
+        {
+            await _history.SaveEntryAsync(100);
+            await _history.SaveEntryAsync(2048);
+
+            var entries = await _history.LoadHistoryAsync();
+
+            Assert.Equal(new long[] { 2048, 100 }, entries.ConvertAll(e => e.Bytes));
+            Assert.True(entries[0].Date >= entries[1].Date);
+        }
+
+        [Fact]
+        public async Task LoadHistory_WithoutAFile_IsEmpty()
+        {
+            Assert.Empty(await _history.LoadHistoryAsync());
+        }
+    }
+}
