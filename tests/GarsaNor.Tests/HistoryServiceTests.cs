@@ -12,7 +12,8 @@ namespace GarsaNor.Tests
 
         public HistoryServiceTests()
         {
-            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GarsaNor", "history.json"));
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GarsaNor", "history.json");
+            if (File.Exists(path)) File.Delete(path);
         }
 
         [Fact]
