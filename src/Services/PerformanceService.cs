@@ -93,18 +93,14 @@ namespace GarsaNor.Services
             else key.DeleteValue("AllowTelemetry", false);
         });
 
-        public static void BackupCurrentSettings()
+        public static void BackupCurrentSettings() => Write(nameof(BackupCurrentSettings), () =>
         {
-            try
-            {
-                ConfigManager.Settings.BackupPowerScheme = GetActiveScheme();
-                ConfigManager.Settings.BackupVisualEffects = ReadVisualEffects();
-                ConfigManager.Settings.BackupTelemetry = ReadTelemetry();
-                ConfigManager.Settings.HasPerformanceBackup = true;
-                ConfigManager.Save();
-            }
-            catch (Exception ex) { Logger.LogError(ex, "PerformanceService.BackupCurrentSettings"); }
-        }
+            ConfigManager.Settings.BackupPowerScheme = GetActiveScheme();
+            ConfigManager.Settings.BackupVisualEffects = ReadVisualEffects();
+            ConfigManager.Settings.BackupTelemetry = ReadTelemetry();
+            ConfigManager.Settings.HasPerformanceBackup = true;
+            ConfigManager.Save();
+        });
 
         /// <summary>
         /// Windows' defaults for all four tweaks; the backup is dropped first, so nothing restores
