@@ -29,6 +29,7 @@ namespace GarsaNor
         private DispatcherTimer _autoCleanTimer = null!;
         private DispatcherTimer _startupReminderTimer = null!;
         private Button? _activeButton;
+        private bool _isForceClosing;
 
         public MainWindow()
         {
@@ -154,7 +155,9 @@ namespace GarsaNor
 
         private void ForceClose()
         {
-            // Hidden before Shutdown so no stale tray icon remains.
+            // Hidden before Shutdown so no stale tray icon remains; the flag lets the Closing that
+            // Shutdown raises close the window instead of sending it to the tray.
+            _isForceClosing = true;
             _notifyIcon.Visible = false;
             _notifyIcon.Dispose();
             Application.Current.Shutdown();
@@ -291,8 +294,8 @@ namespace GarsaNor
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
             // Closing only hides the window; the process keeps running until ForceClose from the
-            // tray menu calls Shutdown.
-            if (GarsaNor.Services.ConfigManager.Settings.MinimizeToTray)
+            // tray menu calls Shutdown, whose Closing goes to the else branch.
+            if (GarsaNor.Services.ConfigManager.Settings.MinimizeToTray && !_isForceClosing)
             {
                 e.Cancel = true;
                 HideMainWindow();

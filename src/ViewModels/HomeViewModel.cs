@@ -112,11 +112,11 @@ namespace GarsaNor.ViewModels
 
         /// <summary>
         /// Saves every choice whenever remember is on, so a single toggle persists the whole set;
-        /// with remember off nothing is written, including the change that turns it off.
+        /// the change that turns it off is written too, and after that nothing is.
         /// </summary>
         private void SaveSettingsIfRemembered()
         {
-            if (IsRememberChoice)
+            if (IsRememberChoice || ConfigManager.Settings.RememberChoice)
             {
                 ConfigManager.Settings.IsTempChecked = IsTempChecked;
                 ConfigManager.Settings.IsCacheChecked = IsCacheChecked;
@@ -531,9 +531,9 @@ namespace GarsaNor.ViewModels
             // warning or save fires during construction.
             StartStatsTimer();
             LoadSettings();
-            // The first scan starts after a one-second delay on a thread-pool continuation, not on
-            // the UI thread.
-            _ = Task.Delay(1000).ContinueWith(_ => ScanSizesAsync()); // Ensure window is rendered first
+            // The first scan starts after a one-second delay on the UI thread, like the scans of a
+            // clean, so the size fields and the status are written from one thread.
+            _ = Task.Delay(1000).ContinueWith(_ => ScanSizesAsync(), TaskScheduler.FromCurrentSynchronizationContext()); // Ensure window is rendered first
 
             ConfigManager.LanguageChanged += OnLanguageChanged;
 

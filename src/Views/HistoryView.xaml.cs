@@ -39,8 +39,8 @@ namespace GarsaNor.Views
 
         private async Task LoadHistory()
         {
-            // Any load failure is swallowed: the list keeps its previous source and the
-            // empty-state panel stays unchanged.
+            // A load failure is logged: the list keeps its previous source and the empty-state
+            // panel stays unchanged.
             try
             {
                 var history = await _historyService.LoadHistoryAsync();
@@ -48,7 +48,7 @@ namespace GarsaNor.Views
                 // A null or empty history shows the empty-state panel over the list.
                 NoHistoryPanel.Visibility = (history == null || history.Count == 0) ? Visibility.Visible : Visibility.Collapsed;
             }
-            catch { }
+            catch (System.Exception ex) { Logger.LogError(ex, "HistoryView.LoadHistory"); }
         }
 
         private void BtnInfo_Click(object sender, RoutedEventArgs e)

@@ -33,8 +33,10 @@ namespace GarsaNor.Views
                 // An empty list shows the "no items" panel instead of an empty ListView.
                 NoItemsPanel.Visibility = items.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
             }
-            catch 
+            catch (System.Exception ex)
             {
+                Logger.LogError(ex, "StartupManagerView.LoadItems");
+                MessageBox.Show(ex.Message, Application.Current.TryFindResource("StrError")?.ToString() ?? "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
