@@ -49,7 +49,7 @@ namespace GarsaNor
             SetupAutoCleanTimer();
             SetupStartupReminder();
             
-            GarsaNor.Services.ConfigManager.SettingsChanged += OnSettingsChanged;
+            ConfigManager.SettingsChanged += OnSettingsChanged;
             
             MainFrame.Navigate(_homeView);
             SetActiveButton(BtnHome);
@@ -59,16 +59,16 @@ namespace GarsaNor
                 MainTutorialOverlay.Visibility = Visibility.Collapsed;
                 // Cleared and saved only on completion, so a tutorial left unfinished appears
                 // again on the next launch.
-                GarsaNor.Services.ConfigManager.Settings.IsFirstLaunch = false;
-                GarsaNor.Services.ConfigManager.Save();
+                ConfigManager.Settings.IsFirstLaunch = false;
+                ConfigManager.Save();
             };
             
-            if (GarsaNor.Services.ConfigManager.Settings.IsFirstLaunch)
+            if (ConfigManager.Settings.IsFirstLaunch)
             {
                 MainTutorialOverlay.Visibility = Visibility.Visible;
             }
 
-            if (GarsaNor.Services.ConfigManager.Settings.IsAutoCleanEnabled)
+            if (ConfigManager.Settings.IsAutoCleanEnabled)
             {
                 RunBackgroundClean();
             }
@@ -82,12 +82,12 @@ namespace GarsaNor
 
         private void OnSettingsChanged()
         {
-            if (GarsaNor.Services.ConfigManager.Settings.IsAutoCleanEnabled)
+            if (ConfigManager.Settings.IsAutoCleanEnabled)
             {
                 // Catch-up clean when settings change and the last one is 24 hours old or more.
                 // For example, last clean at 08:00 yesterday and enabling at 09:00 today cleans at
                 // once.
-                if ((DateTime.Now - GarsaNor.Services.ConfigManager.Settings.LastAutoCleanTime).TotalHours >= 24)
+                if ((DateTime.Now - ConfigManager.Settings.LastAutoCleanTime).TotalHours >= 24)
                     RunBackgroundClean();
             }
         }
@@ -113,7 +113,7 @@ namespace GarsaNor
             UpdateTrayMenu();
             // The menu is rebuilt on a language change because its captions are read once, when it
             // is built.
-            GarsaNor.Services.ConfigManager.LanguageChanged += UpdateTrayMenu;
+            ConfigManager.LanguageChanged += UpdateTrayMenu;
         }
 
         private void UpdateTrayMenu()
@@ -171,9 +171,9 @@ namespace GarsaNor
             _autoCleanTimer.Interval = TimeSpan.FromHours(1); // Check every hour
             _autoCleanTimer.Tick += (s, e) =>
             {
-                if (GarsaNor.Services.ConfigManager.Settings.IsAutoCleanEnabled)
+                if (ConfigManager.Settings.IsAutoCleanEnabled)
                 {
-                    if ((DateTime.Now - GarsaNor.Services.ConfigManager.Settings.LastAutoCleanTime).TotalHours >= 24)
+                    if ((DateTime.Now - ConfigManager.Settings.LastAutoCleanTime).TotalHours >= 24)
                     {
                         RunBackgroundClean();
                     }
@@ -184,20 +184,20 @@ namespace GarsaNor
 
         private async void RunBackgroundClean()
         {
-            if (!GarsaNor.Services.ConfigManager.Settings.IsAutoCleanEnabled) return;
+            if (!ConfigManager.Settings.IsAutoCleanEnabled) return;
 
             // Stamped and saved before any cleaning starts, so the hourly timer and
             // OnSettingsChanged see the 24-hour gap as closed while this run is still awaiting. A
             // run that throws partway is not retried for another day.
-            GarsaNor.Services.ConfigManager.Settings.LastAutoCleanTime = DateTime.Now;
-            GarsaNor.Services.ConfigManager.Save();
+            ConfigManager.Settings.LastAutoCleanTime = DateTime.Now;
+            ConfigManager.Save();
             
             long totalCleaned = 0;
-            GarsaNor.Services.CleanerService cleanerService = new GarsaNor.Services.CleanerService();
+            CleanerService cleanerService = new CleanerService();
             
             try
             {
-                if (GarsaNor.Services.ConfigManager.Settings.IsTempChecked)
+                if (ConfigManager.Settings.IsTempChecked)
                 {
                     string tempPath = System.IO.Path.GetTempPath(); 
                     // Size is measured before deleting, so the total counts what existed, not what
@@ -206,51 +206,51 @@ namespace GarsaNor
                     await cleanerService.CleanDirectoryAsync(tempPath);
                 }
 
-                if (GarsaNor.Services.ConfigManager.Settings.IsCacheChecked)
+                if (ConfigManager.Settings.IsCacheChecked)
                 {
                     string chromeCache = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Google", "Chrome", "User Data", "Default", "Cache");
                     totalCleaned += await cleanerService.GetFolderSizeAsync(chromeCache);
                     await cleanerService.CleanDirectoryAsync(chromeCache);
                 }
 
-                if (GarsaNor.Services.ConfigManager.Settings.IsHistoryChecked)
+                if (ConfigManager.Settings.IsHistoryChecked)
                 {
                     string chromeHistory = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Google", "Chrome", "User Data", "Default", "History");
                     totalCleaned += await cleanerService.GetFolderSizeAsync(chromeHistory);
                     await cleanerService.CleanDirectoryAsync(chromeHistory);
                 }
 
-                if (GarsaNor.Services.ConfigManager.Settings.IsDownloadsChecked)
+                if (ConfigManager.Settings.IsDownloadsChecked)
                 {
                     string downloadsPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
                     totalCleaned += await cleanerService.GetFolderSizeAsync(downloadsPath);
                     await cleanerService.CleanDirectoryAsync(downloadsPath);
                 }
 
-                if (GarsaNor.Services.ConfigManager.Settings.IsPrefetchChecked)
+                if (ConfigManager.Settings.IsPrefetchChecked)
                 {
                     string prefetch = cleanerService.GetPrefetchPath();
                     totalCleaned += await cleanerService.GetFolderSizeAsync(prefetch);
                     await cleanerService.CleanDirectoryAsync(prefetch);
                 }
 
-                if (GarsaNor.Services.ConfigManager.Settings.IsRecycleBinChecked)
+                if (ConfigManager.Settings.IsRecycleBinChecked)
                 {
                     totalCleaned += await cleanerService.GetRecycleBinSizeAsync();
                     await cleanerService.EmptyRecycleBinAsync();
                 }
 
                 // A zero total shows no balloon and leaves the all-time counter untouched.
-                if (GarsaNor.Services.ConfigManager.Settings.IsNotificationsEnabled && totalCleaned > 0)
+                if (ConfigManager.Settings.IsNotificationsEnabled && totalCleaned > 0)
                 {
                     string title = TryGetResource("StrStatusCleanComplete", "Auto-clean completed.");
-                    _notifyIcon.ShowBalloonTip(3000, "GarsaNor", $"{title}\n{GarsaNor.Services.CleanerService.FormatBytes(totalCleaned)}", ToolTipIcon.Info);
+                    _notifyIcon.ShowBalloonTip(3000, "GarsaNor", $"{title}\n{CleanerService.FormatBytes(totalCleaned)}", ToolTipIcon.Info);
                 }
 
                 if (totalCleaned > 0)
                 {
-                    GarsaNor.Services.ConfigManager.Settings.TotalBytesCleanedAllTime += totalCleaned;
-                    GarsaNor.Services.ConfigManager.Save();
+                    ConfigManager.Settings.TotalBytesCleanedAllTime += totalCleaned;
+                    ConfigManager.Save();
                 }
             }
             catch { }
@@ -274,8 +274,8 @@ namespace GarsaNor
         {
             // LastAutoCleanTime is set here only by RunBackgroundClean, so a clean started from a
             // page does not count unless it updates that field.
-            var timeSinceClean = DateTime.Now - GarsaNor.Services.ConfigManager.Settings.LastAutoCleanTime;
-            var timeSinceLastReminder = DateTime.Now - GarsaNor.Services.ConfigManager.Settings.LastReminderTime;
+            var timeSinceClean = DateTime.Now - ConfigManager.Settings.LastAutoCleanTime;
+            var timeSinceLastReminder = DateTime.Now - ConfigManager.Settings.LastReminderTime;
 
             // Needs 48 hours since the last auto-clean and 24 since the last reminder. For
             // example, a clean 3 days ago and a reminder 30 hours ago shows one, and the new stamp
@@ -286,8 +286,8 @@ namespace GarsaNor
                 string msg = TryGetResource("StrCleanReminder", "Sisteminizi uzun süredir temizlemediniz. En iyi performans için şimdi tarama yapın!");
                 
                 _notifyIcon.ShowBalloonTip(5000, title, msg, ToolTipIcon.Info);
-                GarsaNor.Services.ConfigManager.Settings.LastReminderTime = DateTime.Now;
-                GarsaNor.Services.ConfigManager.Save();
+                ConfigManager.Settings.LastReminderTime = DateTime.Now;
+                ConfigManager.Save();
             }
         }
 
@@ -295,12 +295,12 @@ namespace GarsaNor
         {
             // Closing only hides the window; the process keeps running until ForceClose from the
             // tray menu calls Shutdown, whose Closing goes to the else branch.
-            if (GarsaNor.Services.ConfigManager.Settings.MinimizeToTray && !_isForceClosing)
+            if (ConfigManager.Settings.MinimizeToTray && !_isForceClosing)
             {
                 e.Cancel = true;
                 HideMainWindow();
                 
-                if (GarsaNor.Services.ConfigManager.Settings.IsNotificationsEnabled)
+                if (ConfigManager.Settings.IsNotificationsEnabled)
                 {
                     _notifyIcon.Visible = true; 
                     string title = "GarsaNor";
@@ -320,7 +320,7 @@ namespace GarsaNor
 
         private void ApplyWindowSettings()
         {
-            if (GarsaNor.Services.ConfigManager.Settings.IsWindowedMode)
+            if (ConfigManager.Settings.IsWindowedMode)
             {
                 this.WindowStyle = WindowStyle.SingleBorderWindow;
                 // AllowsTransparency true is allowed only with WindowStyle None, so both are set

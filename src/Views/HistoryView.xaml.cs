@@ -16,7 +16,7 @@ namespace GarsaNor.Views
             UpdateLanguage();
             // This static event keeps a reference to the view, so a discarded HistoryView stays
             // reachable and keeps receiving updates.
-            Services.ConfigManager.LanguageChanged += UpdateLanguage;
+            ConfigManager.LanguageChanged += UpdateLanguage;
         }
 
         private void UpdateLanguage()
@@ -25,7 +25,7 @@ namespace GarsaNor.Views
             // from another thread.
             Dispatcher.Invoke(() =>
             {
-                Language = System.Windows.Markup.XmlLanguage.GetLanguage(Services.ConfigManager.Settings.Language);
+                Language = System.Windows.Markup.XmlLanguage.GetLanguage(ConfigManager.Settings.Language);
                 // Refresh re-runs the item bindings so that culture-dependent formatting picks up
                 // the new Language.
                 if (HistoryList != null) HistoryList.Items.Refresh();

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using GarsaNor.Services;
-using GarsaNor.Views;
 
 namespace GarsaNor.Views
 {
@@ -21,7 +20,7 @@ namespace GarsaNor.Views
         public string Path { get; set; } = string.Empty;
         public bool IsFile { get; set; } = true;
         public long Size { get; set; } // bytes
-        public string SizeStr => GarsaNor.Services.CleanerService.FormatBytes(Size);
+        public string SizeStr => CleanerService.FormatBytes(Size);
         public string TypeIcon => IsFile ? "\uE8A5" : "\uE8B7";
     }
 
@@ -127,7 +126,7 @@ namespace GarsaNor.Views
         {
             // A root directory is at depth 0.
             if (depth > 10) return;
-            if (!System.IO.Directory.Exists(path)) return;
+            if (!Directory.Exists(path)) return;
 
             try
             {

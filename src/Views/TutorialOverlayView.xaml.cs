@@ -57,7 +57,7 @@ namespace GarsaNor.Views
 
         private void ComboLang_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (ComboLang.SelectedItem is GarsaNor.Services.LanguageItem selectedLang)
+            if (ComboLang.SelectedItem is LanguageItem selectedLang)
             {
                 ConfigManager.ApplyLanguage(selectedLang.Code);
             }
@@ -115,7 +115,7 @@ namespace GarsaNor.Views
         private void BtnDecline_Click(object sender, RoutedEventArgs e)
         {
             // Uygulamayı EULA reddettiği için tamamen kapat
-            System.Windows.Application.Current.Shutdown();
+            Application.Current.Shutdown();
         }
 
         private void UpdateState()
