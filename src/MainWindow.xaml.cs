@@ -282,10 +282,9 @@ namespace GarsaNor
             // blocks another for a day.
             if (timeSinceClean.TotalHours >= 48 && timeSinceLastReminder.TotalHours >= 24)
             {
-                string title = "GarsaNor";
                 string msg = TryGetResource("StrCleanReminder", "Sisteminizi uzun süredir temizlemediniz. En iyi performans için şimdi tarama yapın!");
                 
-                _notifyIcon.ShowBalloonTip(5000, title, msg, ToolTipIcon.Info);
+                _notifyIcon.ShowBalloonTip(5000, "GarsaNor", msg, ToolTipIcon.Info);
                 ConfigManager.Settings.LastReminderTime = DateTime.Now;
                 ConfigManager.Save();
             }
@@ -303,9 +302,8 @@ namespace GarsaNor
                 if (ConfigManager.Settings.IsNotificationsEnabled)
                 {
                     _notifyIcon.Visible = true; 
-                    string title = "GarsaNor";
                     string msg = TryGetResource("StrMinimizedNotification", "Uygulama arka plana küçültüldü. Buradan yönetmeye devam edebilirsiniz.");
-                    _notifyIcon.ShowBalloonTip(3000, title, msg, ToolTipIcon.Info);
+                    _notifyIcon.ShowBalloonTip(3000, "GarsaNor", msg, ToolTipIcon.Info);
                 }
             }
             else

@@ -15,11 +15,11 @@ namespace GarsaNor.Views
 
         private void BtnInfo_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            var modalTitle = "Sistem Bilgisi";
-            var modalDesc = "Bilgisayarınızın donanım özellikleri, işletim sistemi bilgileri ve bileşen detaylarını bu ekrandan görebilirsiniz.";
             // The window that contains this control is passed so the message box can be owned by
             // and centred on it.
-            CustomMessageBox.Show(System.Windows.Window.GetWindow(this), modalTitle, modalDesc, CustomMessageBoxButton.Ok);
+            CustomMessageBox.Show(System.Windows.Window.GetWindow(this), "Sistem Bilgisi",
+                "Bilgisayarınızın donanım özellikleri, işletim sistemi bilgileri ve bileşen detaylarını bu ekrandan görebilirsiniz.",
+                CustomMessageBoxButton.Ok);
         }
     }
 }
