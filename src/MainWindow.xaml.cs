@@ -243,8 +243,8 @@ namespace GarsaNor
                 // A zero total shows no balloon and leaves the all-time counter untouched.
                 if (ConfigManager.Settings.IsNotificationsEnabled && totalCleaned > 0)
                 {
-                    string title = TryGetResource("StrStatusCleanComplete", "Auto-clean completed.");
-                    _notifyIcon.ShowBalloonTip(3000, "GarsaNor", $"{title}\n{CleanerService.FormatBytes(totalCleaned)}", ToolTipIcon.Info);
+                    string msg = TryGetResource("StrStatusCleanComplete", "Auto-clean completed.");
+                    _notifyIcon.ShowBalloonTip(3000, "GarsaNor", $"{msg}\n{CleanerService.FormatBytes(totalCleaned)}", ToolTipIcon.Info);
                 }
 
                 if (totalCleaned > 0)

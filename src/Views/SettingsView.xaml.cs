@@ -88,12 +88,12 @@ namespace GarsaNor.Views
                     ? "Dilin tam olarak yansıması için uygulamanın yeniden başlatılması gerekmektedir.\nŞimdi yeniden başlatılsın mı?"
                     : "The application needs to be restarted for the language change to take full effect.\nRestart now?";
 
-                string confirmButton = newLang == "tr-TR" ? "Yeniden Başlat" : "Restart";
-                string yesMsg = newLang == "tr-TR" ? "Evet" : "Yes";
+                string title = newLang == "tr-TR" ? "Yeniden Başlat" : "Restart";
+                string confirmText = newLang == "tr-TR" ? "Evet" : "Yes";
 
-                RestartTitle.Text = confirmButton;
+                RestartTitle.Text = title;
                 RestartDesc.Text = message;
-                BtnConfirmRestart.Content = yesMsg;
+                BtnConfirmRestart.Content = confirmText;
 
                 LanguageDialog.Visibility = Visibility.Collapsed;
                 RestartDialog.Visibility = Visibility.Visible;
